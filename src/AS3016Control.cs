@@ -1336,12 +1336,19 @@ namespace PelteTor.Modules
                 Task.Run(aS3016SerialPort.serialPortRun);
             }
 
-            Task.Run(() =>
+            // A new register refresh starts only when the previous one has ended.
+            if (byteSignalUpdateTask?.IsCompleted == false)
+            {
+                return true;
+            }
+            byteSignalUpdateTask = Task.Run(() =>
             {
                 return ByteSignalUpdate();
             });
             return true;
         }
+
+        private Task<bool> byteSignalUpdateTask;
 
         /// <summary>
         /// 更新寄存器字节数据信号
