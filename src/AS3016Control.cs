@@ -918,7 +918,7 @@ namespace PelteTor.Modules
                         if (ToInt32(byteSignal.Value) >= 3000.0)
                         {
                             ++SolventHighEarn;
-                            Log.Info(byteSignal.Name + "大于3000微升,请及时处理.");
+                            Log.Info(byteSignal.Description + "大于3000微升,请及时处理.");
                         }
                     }
                 }
@@ -1367,6 +1367,11 @@ namespace PelteTor.Modules
                     {
                         ValueUp(aS3016Configs.aS3016Method.Method);
                         ValueUp(aS3016Configs.aS3016Senior.seniorByteSignals);
+                        // The solvent and waste check runs while an accepted command has made it due.
+                        if (solventDetectionCount > 0)
+                        {
+                            ResetAS3016Solvent();
+                        }
                         return true;
                     }
                     Thread.Sleep(2000);

@@ -102,5 +102,22 @@ namespace AS3016.Tests
             Assert.Equal(new[] { 1 }, Values(bench, 1, 150));
             Assert.Equal(new[] { 1 }, Values(bench, 2, 150));
         }
+
+        [Fact]
+        public void SolventAndWasteAlarmsFollowTheLevelsOnceACommandIsAccepted()
+        {
+            ErrorHandler.GetInstance().UpdateError(151, 101, false);
+            ErrorHandler.GetInstance().UpdateError(151, 102, false);
+            using var bench = new DeviceBench(1, "1:30=1000", "1:41=3500");
+            Assert.True(bench.Set("进样器复位(1)", 1));
+            DeviceBench.Until(() => DeviceBench.Raised(101) && DeviceBench.Raised(102), 15);
+
+            for (var address = 30; address <= 40; address++)
+            {
+                bench.Device[1, address] = 2500;
+            }
+            bench.Device[1, 41] = 2999;
+            DeviceBench.Until(() => !DeviceBench.Raised(101) && !DeviceBench.Raised(102), 15);
+        }
     }
 }
