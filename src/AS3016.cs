@@ -416,15 +416,16 @@ namespace PelteTor.Modules
             ResetIO(false, item.ID);
             return true;
         }
-        public void MergeParameter()
+        public void MergeParameter(MtdValue _mtdValue)
         {
             aS3016Controls.ForEach(item => {
 
                 // Every sampler first gets the run command, then after one shared 2 s wait all get
-                // the inject signal; no Time is set here, unlike the single-sampler version.
+                // the inject signal.
                 MtdValue value = new MtdValue();
                 value.Name = $"进样器运行({item.ID})";
                 value.Context = $"D150";              
+                value.Time = _mtdValue.Time;
                 item.SetMtdValue(value);
             });
             Thread.Sleep(2000);
@@ -434,6 +435,7 @@ namespace PelteTor.Modules
                 MtdValue value2 = new MtdValue();
                 value2.Name = $"自动进样信号({item.ID})";
                 value2.Context = $"D2";           
+                value2.Time = _mtdValue.Time;
                 item.SetMtdValue(value2);
             });
         }
@@ -481,9 +483,9 @@ namespace PelteTor.Modules
                 }
                 else if (_aS3016SysCfgs != null && value.Name == _aS3016SysCfgs.AutoInjectName)
                 {
-                    // AutoInjectName commands all samplers, waits 2 s for them, then pulses the
-                    // IO, about 4.2 s in all.
-                    MergeParameter();
+                    // AutoInjectName runs all samplers and waits for their injection, then 2 s
+                    // later pulses the IO.
+                    MergeParameter(value);
                     Thread.Sleep(2000);
                     ResetIO(true);
                     Thread.Sleep(200);

@@ -92,6 +92,16 @@ namespace AS3016.Tests
         }
 
         [Fact]
+        public void AutoInjectRunsAllSamplersAndPulsesTheirIOLines()
+        {
+            using var bench = new DeviceBench(2);
+            Assert.True(bench.Set("双塔自动进样", 1));
+            Assert.Equal(new[] { 2 }, Values(bench, 1, 150));
+            Assert.Equal(new[] { 2 }, Values(bench, 2, 150));
+            Assert.Equal(new (string, object)[] { ("Out3_A", true), ("Out3_B", true), ("Out3_A", false), ("Out3_B", false) }, bench.IO);
+        }
+
+        [Fact]
         public void LeavingRunningResetsEverySampler()
         {
             using var bench = new DeviceBench(2);
