@@ -616,14 +616,15 @@ namespace PelteTor.Modules
             try
             {
                 // The incoming value is cloned, so changes made here do not reach the caller's
-                // object. The matched MtdItem in MtdItems can still be renamed below.
+                // object.
                 mtdValue = mConfig.Clone<MtdValue>(_mtdValue);
                 MtdItem mtdItem = MtdItems.Find(a => a.Name == mtdValue.Name);
                 if (mtdItem != null)
                 {
                     // The method's injection volume is only stored. If D122 already holds a
                     // positive volume from the events, that volume wins and nothing is written.
-                    // Otherwise the item is redirected to D122 and the method volume is sent.
+                    // Otherwise a copy of the item is redirected to D122 for this call and the
+                    // method volume is sent.
                     if (mtdItem.Context == "INJ_VOL")
                     {
                         //微升值和D122相等.
@@ -634,6 +635,7 @@ namespace PelteTor.Modules
                         }
                         else
                         {
+                            mtdItem = mConfig.Clone<MtdItem>(mtdItem);
                             mtdItem.Name = $"进样量({ID})";
                             mtdValue.Name = $"进样量({ID})";
                             mtdItem.Context = "D122";

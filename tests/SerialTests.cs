@@ -34,6 +34,18 @@ namespace AS3016.Tests
         }
 
         [Fact]
+        public void EveryMethodVolumeIsWrittenAndTheItemKeepsItsName()
+        {
+            using var bench = new DeviceBench(1, "1:153=10");
+            Assert.True(bench.Set("进样量(方法)(1)", 1, 5.0));
+            Assert.True(bench.Set("进样量(方法)(1)", 1, 10.0));
+            Assert.Equal(new[] { 50, 100 }, Values(bench, 1, 122));
+            var items = bench.Module.GetMtdItems();
+            Assert.Contains(items, x => x.Name == "进样量(方法)(1)" && x.Context == "INJ_VOL");
+            Assert.Single(items, x => x.Name == "进样量(1)");
+        }
+
+        [Fact]
         public void CommandsWriteD150AndRunNeedsTimeAndAnIdleSampler()
         {
             using var bench = new DeviceBench();
