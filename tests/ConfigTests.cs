@@ -5,8 +5,6 @@ using PelteTor.Common;
 using PelteTor.Modules;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace AS3016.Tests
 {
     public class ConfigTests : IDisposable

@@ -8,6 +8,9 @@ using PelteTor.DataDef;
 using PelteTor.Modules;
 using Xunit;
 
+// The benches share the host's alarm list and the module's static bottle lock.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace AS3016.Tests
 {
     /// <summary>
@@ -21,6 +24,7 @@ namespace AS3016.Tests
         public readonly PelteTor.Modules.AS3016 Module = new PelteTor.Modules.AS3016();
         public readonly List<(string Name, object Value)> IO = new List<(string, object)>();
 
+        // Each module's port loop keeps a pool thread asleep for good.
         static DeviceBench() => ThreadPool.SetMinThreads(32, 32);
 
         public DeviceBench(int samplers = 1, params string[] settings)
