@@ -13,6 +13,5 @@ using var device = new AS3016Device.AS3016Device(args[0], args.Skip(1));
 Console.WriteLine($"serving the samplers and the tray (id {AS3016Device.AS3016Device.TrayId}) on {device.Path}");
 var ended = new ManualResetEventSlim();
 Console.CancelKeyPress += (_, e) => { e.Cancel = true; ended.Set(); };
-AppDomain.CurrentDomain.ProcessExit += (_, _) => ended.Set();
 ended.Wait();
 return 0;
