@@ -145,7 +145,8 @@ namespace AS3016Device
         }
 
         /// <summary>
-        /// A run command (D150=2) steps the sampler's D2 through its injection; a tray move (D70=2)
+        /// A run command (D150=2) steps the sampler's D2 through its injection, sampling (5) for 2 s
+        /// plus the dwell before injection that D212 holds in tenths of a second; a tray move (D70=2)
         /// puts the bottle on the sampler named by D81 (161 front, 162 back) and off the one in D80.
         /// </summary>
         private void React(int id, int address, int value)
@@ -154,10 +155,10 @@ namespace AS3016Device
             {
                 Task.Run(async () =>
                 {
-                    foreach (var (state, seconds) in new[] { (1, 3), (5, 2), (6, 2), (2, 1) })
+                    foreach (var (state, tenths) in new[] { (1, 30), (5, 20 + this[id, 212]), (6, 20), (2, 10) })
                     {
                         this[id, 2] = (short)state;
-                        await Task.Delay(seconds * 1000);
+                        await Task.Delay(tenths * 100);
                     }
                     this[id, 2] = 0;
                     this[id, 4] = 6;
