@@ -1136,9 +1136,9 @@ namespace PelteTor.Modules
             {
                 if (init())
                 {
-                    // System entries are found by as3016ID, not by list position. If none matches,
-                    // aS3016SysCfg stays null.
-                    var aS3016SysCfgs = mConfig.XmlRead<AS3016SysCfgs>(sysCfg);
+                    // System entries are found by as3016ID, not by list position. If the file is
+                    // missing or none matches, aS3016SysCfg takes the defaults.
+                    var aS3016SysCfgs = mConfig.XmlRead<AS3016SysCfgs>(sysCfg) ?? new AS3016SysCfgs();
                     //aS3016SysCfgs的ID可能不连续,这里采用遍历查找
                     foreach (var item in aS3016SysCfgs.aS3016SysCfgList)
                     {
@@ -1148,6 +1148,7 @@ namespace PelteTor.Modules
                             break;
                         }
                     }
+                    aS3016Configs.aS3016SysCfg ??= new AS3016SysCfg();
                 }
             }
             var aS3016UsrCfgs = mConfig.XmlRead<AS3016UsrCfgs>(usrCfg);

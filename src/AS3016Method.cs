@@ -50,7 +50,7 @@ namespace PelteTor.Modules
                 new MethodByteSignal(){address=217+26*(MethodID-1),            Description = "进针速度自定义值",                        DefaultValue=100,MaxValue=100,MinValue=1,Company="% (选项2下有效)"  },
                 new MethodByteSignal(){address=218+26*(MethodID-1),            Description = "取样速度",                           DefaultValue=1, MaxValue=2,MinValue=0,Company="0 快速|1 慢速|2 自定义"  },
                 new MethodByteSignal(){address=219+26*(MethodID-1),            Description = "取样速度定义值",                      DefaultValue=10,MaxValue=100,MinValue=1,Company="% (选项2下有效)"  },
-                new MethodByteSignal(){address=220+26*(MethodID-1),            Description = "进样速度",                           DefaultValue=0, MaxValue=12,MinValue=0,Company="0 快速|1 慢速|2 自定义"  },
+                new MethodByteSignal(){address=220+26*(MethodID-1),            Description = "进样速度",                           DefaultValue=0, MaxValue=2,MinValue=0,Company="0 快速|1 慢速|2 自定义"  },
                 new MethodByteSignal(){address=221+26*(MethodID-1),            Description = "进样速度定义值",                      DefaultValue=100,MaxValue=100,MinValue=1,Company="% (选项2下有效)"  },
                 new MethodByteSignal(){address=222+26*(MethodID-1),            Description = "泵样速度",                           DefaultValue=0, MaxValue=2,MinValue=0,Company="0 快速|1 慢速|2 自定义"  },
                 new MethodByteSignal(){address=223+26*(MethodID-1),            Description = "泵样速度定义值",                      DefaultValue=100,MaxValue=100,MinValue=1,Company="% (选项2下有效)"  },

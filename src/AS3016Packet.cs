@@ -125,17 +125,17 @@ namespace PelteTor.Modules
         {
             List<byte> bytes = new List<byte>();
             bytes.Add(Convert.ToByte(id));
-            bytes.Add(Convert.ToByte(10));
+            bytes.Add(Convert.ToByte(0x10));
             //写寄存器起始地址
             byte[] _beginAddress = BitConverter.GetBytes(beginAddress);
             Array.Reverse(_beginAddress);
             bytes.AddRange(_beginAddress);
             //写寄存器个数
-            byte[] _writeLength = BitConverter.GetBytes(writeLength);
+            byte[] _writeLength = BitConverter.GetBytes((short)writeLength);
             Array.Reverse(_writeLength);
             bytes.AddRange(_writeLength);
             //写数据长度
-            byte[] _dateLength = BitConverter.GetBytes(dateLength);
+            byte[] _dateLength = { Convert.ToByte(dateLength) };
             Array.Reverse(_dateLength);
             bytes.AddRange(_dateLength);
 

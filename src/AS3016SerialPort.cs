@@ -237,7 +237,8 @@ namespace PelteTor.Modules
                 {
                     // Stale bytes from an earlier reply would otherwise be prepended to this one
                     // and break the CRC check.
-                    serialPort.Read(new byte[serialPort.BytesToRead],0, serialPort.BytesToRead);
+                    int stale = serialPort.BytesToRead;
+                    serialPort.Read(new byte[stale],0, stale);
                 }
                 serialPort.Write(_bt, 0, _bt.Length);
                 while (i < 9)

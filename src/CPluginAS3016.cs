@@ -38,7 +38,7 @@ namespace PelteTor.Modules
         public override RespMsg BeforeUpdateData(ChromDataPackage data, int chan)
         {
             var ret = new RespMsg();
-            try { base.AfterUpdateData(data, chan);return UpdateData(data, chan); }
+            try { base.BeforeUpdateData(data, chan);return UpdateData(data, chan); }
             catch (System.Exception e) { Log.Error(e); ret.Info = e.Message; }
             return ret;
         }

@@ -64,6 +64,10 @@ namespace AS3016.Tests
             Assert.Equal(new[] { "样品瓶(1)", "双塔进样", "双塔自动进样" }, again.GetMtdItems().Select(x => x.Name));
 
             Assert.False(new PelteTor.Modules.AS3016().Init(Path.Combine(dir, "missing.xml"), Usr));
+            // A sampler initialised on its own falls back to the default system entry.
+            var control = new AS3016Control(new System.Collections.Generic.List<AS3016SerialPort>());
+            Assert.True(control.init(Path.Combine(dir, "missing.xml"), Usr, 1));
+            Assert.Contains(control.MtdItems, x => x.Name == "样品瓶(1)");
         }
     }
 }
