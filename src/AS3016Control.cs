@@ -991,7 +991,7 @@ namespace PelteTor.Modules
                             Defvalue = item.DefaultValue,
                             MaxValue=item.MaxValue,
                             MinValue=item.MinValue,
-                            Name = item.Company,
+                            Name = item.Unit,
                             Type = "double"
                         }
                     }
@@ -1011,7 +1011,7 @@ namespace PelteTor.Modules
                             Defvalue = item.DefaultValue,
                             MaxValue=item.MaxValue,
                             MinValue=item.MinValue,
-                            Name = item.Company,
+                            Name = item.Unit,
                             Type = "double"
                         }
                     }
@@ -1422,17 +1422,17 @@ namespace PelteTor.Modules
         /// <param name="item"></param>
         private void converterItem(MethodByteSignal item)
         {
-            if (!string.IsNullOrWhiteSpace(item.Company))
+            if (!string.IsNullOrWhiteSpace(item.Unit))
             {
 
-                string str = item.Company;
+                string str = item.Unit;
                 // A unit beginning with "0.1" is stripped to the bare unit, and the maximum and a
                 // positive default are divided by 10. For example, "0.1 mL" with maximum 500
                 // becomes "mL" with maximum 50.
                 if (str.StartsWith("0.1"))
                 {
                     string str_unit = str.Remove(0, 3).Trim();
-                    item.Company = str_unit;
+                    item.Unit = str_unit;
                     item.MaxValue = item.MaxValue / 10.0;
 
                     if (ToDouble(item.DefaultValue) > 0)
@@ -1485,7 +1485,7 @@ namespace PelteTor.Modules
                 element = "Text",
                 name = byteSignal.Description
             };
-            viewItem.mString = byteSignal.Company;
+            viewItem.mString = byteSignal.Unit;
             ViewListAdd(viewItem);
 
             viewItem = new ViewItem()
@@ -1521,7 +1521,7 @@ namespace PelteTor.Modules
                 element = "Text",
                 name = byteSignal.Description
             };
-            viewItem.subname = byteSignal.Company;
+            viewItem.subname = byteSignal.Unit;
             BindListAdd(viewItem);
 
         }
@@ -1530,8 +1530,8 @@ namespace PelteTor.Modules
         /// </summary>
         /// <param name="addressName"></param>
         /// <param name="description"></param>
-        /// <param name="company"></param>
-        private void SetViewItem(string addressName, string description, string company)
+        /// <param name="unit"></param>
+        private void SetViewItem(string addressName, string description, string unit)
         {
             ViewItem viewItem = new ViewItem()
             {
@@ -1539,7 +1539,7 @@ namespace PelteTor.Modules
                 element = "Text",
                 name = description
             };
-            viewItem.mString = company;
+            viewItem.mString = unit;
             ViewListAdd(viewItem);
 
             viewItem = new ViewItem()
@@ -1575,7 +1575,7 @@ namespace PelteTor.Modules
                 element = "Text",
                 name = description
             };
-            viewItem.subname = company;
+            viewItem.subname = unit;
             BindListAdd(viewItem);
         }
         private void SetViewItem(dynamic byteSignal, int id)
@@ -1586,7 +1586,7 @@ namespace PelteTor.Modules
                 element = "Text",
                 name = byteSignal.Description
             };
-            viewItem.mString = byteSignal.Company;
+            viewItem.mString = byteSignal.Unit;
             ViewListAdd(viewItem);
 
             viewItem = new ViewItem()
@@ -1622,7 +1622,7 @@ namespace PelteTor.Modules
                 element = "Text",
                 name = byteSignal.Description
             };
-            viewItem.subname = byteSignal.Company;
+            viewItem.subname = byteSignal.Unit;
             BindListAdd(viewItem);
         }
 

@@ -13,7 +13,7 @@ namespace PelteTor.Modules
         public object DefaultValue { get; set; } = 4000;
         public int MaxValue { get; set; } = 4000;
         public int StepValue { get; set; } = 1;
-        public string Company { get; set; } = "微升";
+        public string Unit { get; set; } = "微升";
         public bool Write { get; set; } = true;
     }
     /// <summary>

@@ -27,7 +27,7 @@ namespace PelteTor.Modules
         public double MaxValue { get; set; }
         public double MinValue { get; set; }
         public int StepValue { get; set; }
-        public string Company { get; set; }
+        public string Unit { get; set; }
         public bool send()
         {
             return false;

@@ -24,9 +24,9 @@ namespace PelteTor.Modules
         {
             singleNeedleinjectionByteSignals = new List<SingleNeedleinjectionByteSignal>()
             {
-                new SingleNeedleinjectionByteSignal(){address=120,               Description = "样品瓶",DefaultValue=1, MaxValue=150,MinValue=1, Company="瓶号" ,Location = MtdItemLoc.Main},
-                new SingleNeedleinjectionByteSignal(){address=121,               Description = "自动进样方法",DefaultValue=1, MaxValue=20,MinValue=1,Company="编号"  },
-                new SingleNeedleinjectionByteSignal(){address=122,               Description = "进样量",DefaultValue=1,MaxValue=250,MinValue=0, Company="微升",Coef=10, Location = MtdItemLoc.Main },
+                new SingleNeedleinjectionByteSignal(){address=120,               Description = "样品瓶",DefaultValue=1, MaxValue=150,MinValue=1, Unit="瓶号" ,Location = MtdItemLoc.Main},
+                new SingleNeedleinjectionByteSignal(){address=121,               Description = "自动进样方法",DefaultValue=1, MaxValue=20,MinValue=1,Unit="编号"  },
+                new SingleNeedleinjectionByteSignal(){address=122,               Description = "进样量",DefaultValue=1,MaxValue=250,MinValue=0, Unit="微升",Coef=10, Location = MtdItemLoc.Main },
 
             };
         }
