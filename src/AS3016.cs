@@ -198,19 +198,19 @@ namespace PelteTor.Modules
                 // The sampler's as3016ID is appended to every control name, so two samplers with
                 // the same view yield distinct names such as "x_1" and "x_2".
                 int id = item.aS3016Configs.aS3016SysCfg.as3016ID;
-                foreach (var item409 in item.MtdView.BindList)
+                foreach (var viewItem in item.MtdView.BindList)
                 {
                     // Each item is cloned before renaming so the sampler's own view keeps its
                     // unsuffixed names.
-                    var obj = Common.mConfig.Clone<ViewItem>(item409);
-                    obj.ctrlname = $"{obj.ctrlname}_{id}";
-                    config.BindList.Add(obj);
+                    var clone = Common.mConfig.Clone<ViewItem>(viewItem);
+                    clone.ctrlname = $"{clone.ctrlname}_{id}";
+                    config.BindList.Add(clone);
                 }
-                foreach (var item409 in item.MtdView.ViewList)
+                foreach (var viewItem in item.MtdView.ViewList)
                 {
-                    var obj = Common.mConfig.Clone<ViewItem>(item409);
-                    obj.ctrlname = $"{obj.ctrlname}_{id}";
-                    config.ViewList.Add(obj);
+                    var clone = Common.mConfig.Clone<ViewItem>(viewItem);
+                    clone.ctrlname = $"{clone.ctrlname}_{id}";
+                    config.ViewList.Add(clone);
                 }
             }
             return config;
@@ -506,7 +506,7 @@ namespace PelteTor.Modules
         /// <param name="state"></param>
         public void SetRunState(RUNState state)
         {
-            bool isF = false;
+            bool leavingRunning = false;
             // The lock makes reading and updating the last state one step, so only one caller sees
             // the change away from RUNNING and stops the samplers.
             lock (this)
@@ -515,11 +515,11 @@ namespace PelteTor.Modules
                 // states.
                 if(state != RUNState.RUNNING && _lastRunState == RUNState.RUNNING)
                 {
-                    isF = true;
+                    leavingRunning = true;
                 }
                 _lastRunState = state;
             }
-            if (isF)
+            if (leavingRunning)
             {
                 foreach (var item in aS3016Controls)
                 {

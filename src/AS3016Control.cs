@@ -30,7 +30,7 @@ namespace PelteTor.Modules
         /// 实现task:限制顺序进行,确保先转化成功了样品盘在执行进样器动作.
         /// 实现方法:用私有属性来实现.
         /// </summary>
-        private static object obj = new object();
+        private static object bottleLock = new object();
 
         /// <summary>
         /// 需要显示进方法编辑界面的属性.
@@ -91,7 +91,7 @@ namespace PelteTor.Modules
             }
             Log.Info("停止运行进样器");
             var item = new ByteSignal { address = 2, Value = -1 };
-            var D2_value = new ByteSignal { address = 3, Value = -1 };
+            var D3_value = new ByteSignal { address = 3, Value = -1 };
             var standard_value = new ByteSignal { address = 4, Value = -1 };
             var position_value = new ByteSignal { address = 5, Value = -1 };
             var bottle_status = new ByteSignal { address = 30, Value = -1 };
@@ -101,13 +101,13 @@ namespace PelteTor.Modules
             int D2 = ToInt32(item.Value);
 
             //判断D2非正常状态进行归位操作.
-            int numDz = 0;//确认到位的次数
+            int settledCount = 0;//确认到位的次数
 
             if (D2 != 0)
             {
                 //先归位进样器
                 SetValue(150, 3, 5);
-                numDz = 0;
+                settledCount = 0;
 
                 // Waits up to 10 s for the sampler reset. D2 and D5 must both read 0 on three
                 // polls in a row before the loop stops early, so a single passing reading
@@ -121,7 +121,7 @@ namespace PelteTor.Modules
                     if (item.Value.ToString() == "0" && position_value.Value.ToString() == "0")
                     {
                         //避免一次读取,归位状态是中间状态.
-                        if (++numDz > 2)
+                        if (++settledCount > 2)
                         {
                             break;
 
@@ -129,7 +129,7 @@ namespace PelteTor.Modules
                     }
                     else
                     {
-                        numDz = 0;
+                        settledCount = 0;
                     }
                 }
             }
@@ -144,7 +144,7 @@ namespace PelteTor.Modules
 
             if (sample_format.Value.ToString() == "1")
             {
-                numDz = 0;
+                settledCount = 0;
                 // The same three-in-a-row rule is used here, but it counts reads of D30 that are
                 // not 1.
                 for (int i = 0; i < 10; i++)
@@ -155,7 +155,7 @@ namespace PelteTor.Modules
                     if (ToInt32(bottle_status.Value) != 1)
                     {
                         //避免一次读取,归位状态是中间状态.
-                        if (++numDz > 2)
+                        if (++settledCount > 2)
                         {
                             break;
 
@@ -163,7 +163,7 @@ namespace PelteTor.Modules
                     }
                     else
                     {
-                        numDz = 0;
+                        settledCount = 0;
                     }
                 }
 
@@ -176,11 +176,11 @@ namespace PelteTor.Modules
                 }
             }
 
-            ReadOnSignal(D2_value);
+            ReadOnSignal(D3_value);
             ReadOnSignal(standard_value);
             // With D3 at 0 and D4 at 5 the sampler is already at rest, so no reset is sent and
             // false is returned.
-            if (D2_value.Value.ToString() == "0" && standard_value.Value.ToString() == "5")
+            if (D3_value.Value.ToString() == "0" && standard_value.Value.ToString() == "5")
             {
                 //如果是静息状态.
                 return false;
@@ -241,7 +241,7 @@ namespace PelteTor.Modules
         {
             // The lock object is static, so bottle moves on every sampler instance run one at a
             // time over the tray link.
-            lock (obj)
+            lock (bottleLock)
             {
                 //确保进样器和百位盘不是在复位.
                 // D30  瓶位确认信号  0:完成瓶位操作
@@ -692,9 +692,9 @@ namespace PelteTor.Modules
                             Value = ToDouble(param.Value) * coef;
                         }
 
-                        var s = aS3016Configs.aS3016Method.Method.FirstOrDefault(x => x.address == address);
+                        var methodSignal = aS3016Configs.aS3016Method.Method.FirstOrDefault(x => x.address == address);
                         //地址 和值相同则无需下发
-                        if (s != null && s.Value != null && Value.ToString() == s.Value.ToString())
+                        if (methodSignal != null && methodSignal.Value != null && Value.ToString() == methodSignal.Value.ToString())
                         {
                             return true;
                         }
@@ -744,11 +744,11 @@ namespace PelteTor.Modules
                             }
                             if (SetValue(address, Value, 5))
                             {
-                                if (s != null)
+                                if (methodSignal != null)
                                 {
                                     //值统一保存,进行显示.
 
-                                    s.Value = Value;
+                                    methodSignal.Value = Value;
 
                                 }
                                 return true;
@@ -895,8 +895,8 @@ namespace PelteTor.Modules
                 // Solvent readings are refreshed before evaluation. The loop stops at the first
                 // signal with no value or description, so later signals are not checked.
                 Thread.Sleep(1000);
-                int SolventLowEarn = 0;
-                int SolventHighEarn = 0;
+                int SolventLowCount = 0;
+                int WasteHighCount = 0;
                 ValueUp(aS3016Configs.aS3016Solvent.solventByteSignals);
 
                 foreach (SolventByteSignal byteSignal in aS3016Configs.aS3016Solvent.solventByteSignals)
@@ -911,7 +911,7 @@ namespace PelteTor.Modules
                         // more, counts toward the alarms.
                         if (ToInt32(byteSignal.Value) <= 2000.0)
                         {
-                            ++SolventLowEarn;
+                            ++SolventLowCount;
                             Log.Info(byteSignal.Description + "小于2000微升,请及时处理.");
                         }
                     }
@@ -919,12 +919,12 @@ namespace PelteTor.Modules
                     {
                         if (ToInt32(byteSignal.Value) >= 3000.0)
                         {
-                            ++SolventHighEarn;
+                            ++WasteHighCount;
                             Log.Info(byteSignal.Description + "大于3000微升,请及时处理.");
                         }
                     }
                 }
-                if (SolventLowEarn > 0)
+                if (SolventLowCount > 0)
                 {
                     // Alarms 101 (low solvent) and 102 (full waste) of module 151 are raised or
                     // cleared only when their state changes, so repeated checks do not post
@@ -941,7 +941,7 @@ namespace PelteTor.Modules
                         ErrorHandler.GetInstance().UpdateError(151, 101, false);
                     }
                 }
-                if (SolventHighEarn > 0)
+                if (WasteHighCount > 0)
                 {
                     if (!ErrorHandler.GetInstance().Status.Any(x => x.Cfg.ModuleId == 151 && x.Cfg.ErrorId == 102))
                     {
@@ -955,7 +955,7 @@ namespace PelteTor.Modules
                         ErrorHandler.GetInstance().UpdateError(151, 102, false);
                     }
                 }
-                if (SolventLowEarn == 0 && SolventHighEarn == 0)
+                if (SolventLowCount == 0 && WasteHighCount == 0)
                 {
                     solventDetectionCount = 0;
                 }

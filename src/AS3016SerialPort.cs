@@ -22,7 +22,7 @@ namespace PelteTor.Modules
         /// Lock object used by Result, so that concurrent callers cannot interleave their frames on
         /// the port.
         /// </summary>
-        private object obj { get; set; } = new object();
+        private object portLock { get; set; } = new object();
         /// <summary>
         /// SerialPort是否正在运行
         /// </summary>
@@ -30,7 +30,7 @@ namespace PelteTor.Modules
         /// <summary>
         /// 串口第一次运行需要启动
         /// </summary>
-        private bool firstRender = false;
+        private bool hasConnected = false;
         public AS3016SerialPort()
         {
             serialPort = new SerialPort();
@@ -111,7 +111,7 @@ namespace PelteTor.Modules
 
                     if (aS3016Packet.DataCheck(bt))
                     {
-                        firstRender = true;
+                        hasConnected = true;
                         ErrorPrompt(false, 104);
                         IsConnect = true;
                         ErrorPrompt(false);
@@ -119,7 +119,7 @@ namespace PelteTor.Modules
                     }
                     else
                     {
-                        if (firstRender)
+                        if (hasConnected)
                         {
                             IsConnect = false;
                             sendInterval = 60000;
@@ -231,7 +231,7 @@ namespace PelteTor.Modules
         {
             List<byte> bytes = new List<byte>();
             int i = 0;
-            lock (obj)
+            lock (portLock)
             {
                 if (serialPort.BytesToRead > 0)
                 {
