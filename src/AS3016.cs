@@ -28,7 +28,7 @@ namespace PelteTor.Modules
         /// <summary>
         /// 要连接的AS3016的串口控制类 每个串口下可能有多台AS3016
         /// </summary>
-        private List<AS3016SerialPort> s3016SerialPorts = new List<AS3016SerialPort>();
+        private List<AS3016SerialPort> aS3016SerialPorts = new List<AS3016SerialPort>();
 
         /// <summary>
         /// 1.设备是否初始化 fasle 如果未完成初始化 debug录谱界面不刷新 set方法不返回状态 
@@ -268,7 +268,7 @@ namespace PelteTor.Modules
                 {
                     // All controls share one serial port list, so several samplers on one port can
                     // reuse the same port object.
-                    AS3016Control control = new AS3016Control(s3016SerialPorts);
+                    AS3016Control control = new AS3016Control(aS3016SerialPorts);
                     control.init(sysCfg, usrCfg,id);
                     id++;
                     aS3016Controls.Add(control);

@@ -14,7 +14,7 @@ namespace PelteTor.Modules
 {
     public class AS3016Control
     {
-        List<AS3016SerialPort> s3016SerialPorts;
+        List<AS3016SerialPort> aS3016SerialPorts;
         private int solventDetectionCount;
         public AS3016Packet aS3016Packet { get; set; } = new AS3016Packet();
         public int AS3016SpecimenDiscSerialPortID { get; set; } = 3;
@@ -59,7 +59,7 @@ namespace PelteTor.Modules
         ];
         public AS3016Control(List<AS3016SerialPort> _aS3016SerialPorts)
         {
-            s3016SerialPorts = _aS3016SerialPorts;
+            aS3016SerialPorts = _aS3016SerialPorts;
 
             var arr = new List<string>();
             new AS3016Method(_MethodID).Method.ForEach(x =>
@@ -188,7 +188,7 @@ namespace PelteTor.Modules
             else
             {
                 //正在归还瓶子时不归位进样器.
-                if (IsSpecimenDiscReturm)
+                if (IsSpecimenDiscReturn)
                 {
                     return false;
                 }
@@ -511,12 +511,12 @@ namespace PelteTor.Modules
             return false;
 
         }
-        private bool IsSpecimenDiscReturm = false;
+        private bool IsSpecimenDiscReturn = false;
         /// <summary>
         /// This runs on mvTaskFactory after a Run on a disc-equipped sampler. It always clears
-        /// IsSpecimenDiscReturm at the end, even when an exception was logged.
+        /// IsSpecimenDiscReturn at the end, even when an exception was logged.
         /// </summary>
-        private void SpecimenDiscReturm()
+        private void SpecimenDiscReturn()
         {
             try
             {
@@ -594,7 +594,7 @@ namespace PelteTor.Modules
             {
                 Log.Error(e.Message + e.InnerException + e.StackTrace);
             }
-            IsSpecimenDiscReturm = false;
+            IsSpecimenDiscReturn = false;
         }
 
 
@@ -836,8 +836,8 @@ namespace PelteTor.Modules
                                     // StopRun does not reset the sampler in the meantime.
                                     if (cmd == AS3016CmdID.Run && Convert.ToInt32(commandAttribute.Value) == 1)
                                     {
-                                        IsSpecimenDiscReturm = true;
-                                        mvTaskFactory.StartNew(SpecimenDiscReturm);
+                                        IsSpecimenDiscReturn = true;
+                                        mvTaskFactory.StartNew(SpecimenDiscReturn);
                                     }
                                     // Each accepted command raises the detection counter.
                                     // ResetAS3016Solvent clears it once neither alarm condition is
@@ -1320,7 +1320,7 @@ namespace PelteTor.Modules
             // A port already opened by another instance with the same port name is reused.
             // Otherwise a new port is opened, added to the shared list and served on a background
             // task.
-            foreach (var item in s3016SerialPorts)
+            foreach (var item in aS3016SerialPorts)
             {
                 if (item.aS3016SysCfg.portName == aS3016Configs.aS3016SysCfg.portName)
                 {
@@ -1335,7 +1335,7 @@ namespace PelteTor.Modules
                     return false;
                 }
 
-                s3016SerialPorts.Add(aS3016SerialPort);
+                aS3016SerialPorts.Add(aS3016SerialPort);
                 Task.Run(aS3016SerialPort.serialPortRun);
             }
 

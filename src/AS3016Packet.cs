@@ -77,7 +77,7 @@ namespace PelteTor.Modules
         /// 生成读数据包
         /// </summary>
         /// <returns></returns>
-        public byte[] mergeRead(int id, short beginAddress, short lengh)
+        public byte[] mergeRead(int id, short beginAddress, short length)
         {
             List<byte> data = new List<byte>();
             data.Add(Convert.ToByte(id));
@@ -87,9 +87,9 @@ namespace PelteTor.Modules
             byte[] _beginAddress = BitConverter.GetBytes(beginAddress);
             Array.Reverse(_beginAddress);
             data.AddRange(_beginAddress);
-            byte[] _lengh = BitConverter.GetBytes(lengh);
-            Array.Reverse(_lengh);
-            data.AddRange(_lengh);
+            byte[] _length = BitConverter.GetBytes(length);
+            Array.Reverse(_length);
+            data.AddRange(_length);
             byte[] _crc = ToModbus(data.ToArray());
             data.AddRange(_crc);
             return data.ToArray();
@@ -121,7 +121,7 @@ namespace PelteTor.Modules
         /// <param name="beginAddress"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        public byte[] mergeWriteMultiple(int id, short beginAddress,int writeLength,int dateLength, byte[] data)
+        public byte[] mergeWriteMultiple(int id, short beginAddress,int writeLength,int dataLength, byte[] data)
         {
             List<byte> bytes = new List<byte>();
             bytes.Add(Convert.ToByte(id));
@@ -135,9 +135,9 @@ namespace PelteTor.Modules
             Array.Reverse(_writeLength);
             bytes.AddRange(_writeLength);
             //写数据长度
-            byte[] _dateLength = { Convert.ToByte(dateLength) };
-            Array.Reverse(_dateLength);
-            bytes.AddRange(_dateLength);
+            byte[] _dataLength = { Convert.ToByte(dataLength) };
+            Array.Reverse(_dataLength);
+            bytes.AddRange(_dataLength);
 
             bytes.AddRange(data);
             byte[] _crc = ToModbus(bytes.ToArray());

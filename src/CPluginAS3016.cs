@@ -145,8 +145,8 @@ namespace PelteTor.Modules
             var marginLeft = 1.50;
             var MaxWidth = 19.50;
             var h = 0.82217;
-            var firstLableStartLeft = 1.77;
-            var secondLableStartLeft = 10.50;
+            var firstLabelStartLeft = 1.77;
+            var secondLabelStartLeft = 10.50;
             var contentWidth = 3.61662;
 
             var ret = new List<object>();
@@ -162,13 +162,13 @@ namespace PelteTor.Modules
             {
                 if (_info.UseALS1)
                 {
-                    ret.Add(ReportT.CreateText(Localizer["样品瓶(1)"] + ":", firstLableStartLeft, top, 2.34125, 0.67938, font));
+                    ret.Add(ReportT.CreateText(Localizer["样品瓶(1)"] + ":", firstLabelStartLeft, top, 2.34125, 0.67938, font));
                     // The field names and data set name in these expressions must match the ones
                     // declared in GenReportDataTypeInfo and the Name in GenReportDataAS3016Info.
                     text = ReportT.CreateText("=First(Fields!Bottle1.Value, \"DataSetAS3016Sample\")", 3.57412, top, contentWidth, 0.67938, font);
                     text.Style = new RepStyleType() { BottomBorder = new RepBorderType() { Style = "Solid" } };
                     ret.Add(text);
-                    ret.Add(ReportT.CreateText(Localizer["进样量(1)"] + ":", secondLableStartLeft, top, 2.34125, 0.67938, font));
+                    ret.Add(ReportT.CreateText(Localizer["进样量(1)"] + ":", secondLabelStartLeft, top, 2.34125, 0.67938, font));
                     text = ReportT.CreateText("=First(Fields!Volumn1.Value, \"DataSetAS3016Sample\")", 12.50, top, contentWidth, 0.67938, font);
                     text.Style = new RepStyleType() { BottomBorder = new RepBorderType() { Style = "Solid" } };
                     ret.Add(text);
@@ -176,7 +176,7 @@ namespace PelteTor.Modules
                 }
                 else
                 {
-                    ret.Add(ReportT.CreateText(Localizer["通道1手动进样"], firstLableStartLeft, top, 10, 0.67938, font));
+                    ret.Add(ReportT.CreateText(Localizer["通道1手动进样"], firstLabelStartLeft, top, 10, 0.67938, font));
                     top += h;
                 }
             }
@@ -184,11 +184,11 @@ namespace PelteTor.Modules
             {
                 if (_info.UseALS2)
                 {
-                    ret.Add(ReportT.CreateText(Localizer["样品瓶(2)"] + ":", firstLableStartLeft, top, 2.34125, 0.67938, font));
+                    ret.Add(ReportT.CreateText(Localizer["样品瓶(2)"] + ":", firstLabelStartLeft, top, 2.34125, 0.67938, font));
                     text = ReportT.CreateText("=First(Fields!Bottle2.Value, \"DataSetAS3016Sample\")", 3.57412, top, contentWidth, 0.67938, font);
                     text.Style = new RepStyleType() { BottomBorder = new RepBorderType() { Style = "Solid" } };
                     ret.Add(text);
-                    ret.Add(ReportT.CreateText(Localizer["进样量(2)"] + ":", secondLableStartLeft, top, 2.34125, 0.67938, font));
+                    ret.Add(ReportT.CreateText(Localizer["进样量(2)"] + ":", secondLabelStartLeft, top, 2.34125, 0.67938, font));
                     text = ReportT.CreateText("=First(Fields!Volumn2.Value, \"DataSetAS3016Sample\")", 12.50, top, contentWidth, 0.67938, font);
                     text.Style = new RepStyleType() { BottomBorder = new RepBorderType() { Style = "Solid" } };
                     ret.Add(text);
@@ -196,7 +196,7 @@ namespace PelteTor.Modules
                 }
                 else
                 {
-                    ret.Add(ReportT.CreateText(Localizer["通道2手动进样"], firstLableStartLeft, top, 10, 0.67938, font));
+                    ret.Add(ReportT.CreateText(Localizer["通道2手动进样"], firstLabelStartLeft, top, 10, 0.67938, font));
                     top += h;
                 }
             }
