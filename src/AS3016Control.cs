@@ -106,7 +106,7 @@ namespace PelteTor.Modules
             if (D2 != 0)
             {
                 //先归位进样器
-                SetValue(150, 3, 5);
+                SetValue(150, (int)AS3016CmdID.Stop, 5);
                 settledCount = 0;
 
                 // Waits up to 10 s for the sampler reset. D2 and D5 must both read 0 on three
@@ -193,7 +193,7 @@ namespace PelteTor.Modules
                     return false;
                 }
                 // 1:进样器复位
-                return SetValue(150, 1, 5);
+                return SetValue(150, (int)AS3016CmdID.Reset, 5);
             }
         }
 
@@ -413,7 +413,7 @@ namespace PelteTor.Modules
                         Log.Error("当前进样器运行状态不是停止状态,不能定位样品盘!");
                         return false;
                     }
-                    if (!SetValue(150, 6, 5))
+                    if (!SetValue(150, (int)AS3016CmdID.Location, 5))
                     {
                         return false;
                     }
@@ -471,7 +471,7 @@ namespace PelteTor.Modules
                         return false;
                     }
 
-                    if (!SetValue(150, 6, 5))
+                    if (!SetValue(150, (int)AS3016CmdID.Location, 5))
                     {
                         Log.Error("发送定位样品盘到百位盘抓瓶位置指令失败!");
                         return false;
@@ -567,7 +567,7 @@ namespace PelteTor.Modules
                 //定位样品盘后取回.
 
                 //发送定位样品盘定位样品瓶的位置指令.
-                if (SetValue(150, 6, 5))
+                if (SetValue(150, (int)AS3016CmdID.Location, 5))
                 {
                     Log.Info($"进样器({ID}):转动进样器盘子到取瓶位置.");
 
