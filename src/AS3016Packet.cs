@@ -135,9 +135,7 @@ namespace PelteTor.Modules
             Array.Reverse(_writeLength);
             bytes.AddRange(_writeLength);
             //写数据长度
-            byte[] _dataLength = { Convert.ToByte(dataLength) };
-            Array.Reverse(_dataLength);
-            bytes.AddRange(_dataLength);
+            bytes.Add(Convert.ToByte(dataLength));
 
             bytes.AddRange(data);
             byte[] _crc = ToModbus(bytes.ToArray());
@@ -176,25 +174,25 @@ namespace PelteTor.Modules
             // CRC-16 with start value 0xFFFF and reflected polynomial 0xA001. The result is
             // returned high byte first, and DataCheck compares it in that same order.
             byte[] redata = new byte[2];
-            UInt16 a = 0xffff;
+            UInt16 crc = 0xffff;
             for (int i = 0; i < byteData.Length; i++)
             {
-                a ^= Convert.ToUInt16(byteData[i]);
+                crc ^= Convert.ToUInt16(byteData[i]);
                 for (int j = 0; j < 8; j++)
                 {
-                    if ((a & 0x01) == 0x01)
+                    if ((crc & 0x01) == 0x01)
                     {
-                        a >>= 1;
-                        a ^= 0xA001;
+                        crc >>= 1;
+                        crc ^= 0xA001;
                     }
                     else
                     {
-                        a >>= 1;
+                        crc >>= 1;
                     }
                 }
             }
-            redata[0] = (byte)((a & 0xff00) >> 8);
-            redata[1] = (byte)(a & 0x00ff);
+            redata[0] = (byte)((crc & 0xff00) >> 8);
+            redata[1] = (byte)(crc & 0x00ff);
             return redata;
         }
     }
