@@ -259,12 +259,12 @@ namespace PelteTor.Modules
                 _sysCfg = sysCfg;
                 _usrCfg = usrCfg;
 
-                AS3016SysCfgs aS3016SysCfg = mConfig.XmlRead<AS3016SysCfgs>(sysCfg);
-                _aS3016SysCfgs = aS3016SysCfg;
+                AS3016SysCfgs aS3016SysCfgs = mConfig.XmlRead<AS3016SysCfgs>(sysCfg);
+                _aS3016SysCfgs = aS3016SysCfgs;
                 // Controls get IDs 1, 2, 3 in list order, independent of the as3016ID stored in
                 // each entry.
                 var id = 1;
-                foreach (var item in aS3016SysCfg.aS3016SysCfgList)
+                foreach (var item in aS3016SysCfgs.aS3016SysCfgList)
                 {
                     // All controls share one serial port list, so several samplers on one port can
                     // reuse the same port object.
@@ -275,7 +275,7 @@ namespace PelteTor.Modules
                 }
                 // On Windows polling starts only when IsRunWindows is set; on other platforms it
                 // always starts.
-                if (aS3016SysCfg.IsRunWindows || !GetOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows))
+                if (aS3016SysCfgs.IsRunWindows || !GetOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows))
                     IsRun = true;
                 return true;
             }

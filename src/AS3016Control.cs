@@ -526,7 +526,7 @@ namespace PelteTor.Modules
                 var item = new ByteSignal { address = 2, Value = -1 };
                 var type = new ByteSignal { address = 4, Value = -1 };
 
-                bool ExcuteCompleted = false;
+                bool ExecuteCompleted = false;
                 while (!StopWait)
                 {
                     ReadOnSignal(item);
@@ -540,7 +540,7 @@ namespace PelteTor.Modules
                     // Completion is taken in two stages. First D2 has to show an active state (1
                     // to 6), or D4 has to show 6. Then D2 has to come back to 0. Only after both
                     // does the bottle go back.
-                    if (ExcuteCompleted)
+                    if (ExecuteCompleted)
                     {
                         if (Val == 0)
                         {
@@ -553,11 +553,11 @@ namespace PelteTor.Modules
 
                         if (Val > 0 && Val < 7)
                         {
-                            ExcuteCompleted = true;
+                            ExecuteCompleted = true;
                         }
                         else if (AConvert.ToInt32(type.Value) == 6)
                         {
-                            ExcuteCompleted = true;
+                            ExecuteCompleted = true;
                         }
                     }
                     Thread.Sleep(2000);

@@ -210,20 +210,20 @@ namespace PelteTor.Modules
         /// </summary>
         public List<RepDataSetType> GenReportDataTypeInfo(ReportT rt)
         {
-            var sp = new RepDataSetType()
+            var dataSet = new RepDataSetType()
             {
                 Name = "DataSetAS3016Sample"
             };
-            sp.Query.DataSourceName = "ReportViewerData";
-            sp.DataSetInfo.DataSetName = "ReportViewerData";
-            sp.DataSetInfo.TableName = "AS3016SampleInfo";
-            sp.DataSetInfo.ObjectDataSourceType = "ReportViewerData.AS3016SampleInfo, ReportViewerTest, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null";
+            dataSet.Query.DataSourceName = "ReportViewerData";
+            dataSet.DataSetInfo.DataSetName = "ReportViewerData";
+            dataSet.DataSetInfo.TableName = "AS3016SampleInfo";
+            dataSet.DataSetInfo.ObjectDataSourceType = "ReportViewerData.AS3016SampleInfo, ReportViewerTest, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null";
             // Bottle fields are declared as Int32 while AS3016SampleInfo holds them as strings.
-            sp.Fields.Add(new RepFieldType() { Name = "Bottle1", TypeName = "System.Int32", DataField = "Bottle1" });
-            sp.Fields.Add(new RepFieldType() { Name = "Bottle2", TypeName = "System.Int32", DataField = "Bottle2" });
-            sp.Fields.Add(new RepFieldType() { Name = "Volumn1", TypeName = "System.String", DataField = "Volumn1" });
-            sp.Fields.Add(new RepFieldType() { Name = "Volumn2", TypeName = "System.String", DataField = "Volumn2" });
-            return new List<RepDataSetType>() { { sp } };
+            dataSet.Fields.Add(new RepFieldType() { Name = "Bottle1", TypeName = "System.Int32", DataField = "Bottle1" });
+            dataSet.Fields.Add(new RepFieldType() { Name = "Bottle2", TypeName = "System.Int32", DataField = "Bottle2" });
+            dataSet.Fields.Add(new RepFieldType() { Name = "Volumn1", TypeName = "System.String", DataField = "Volumn1" });
+            dataSet.Fields.Add(new RepFieldType() { Name = "Volumn2", TypeName = "System.String", DataField = "Volumn2" });
+            return new List<RepDataSetType>() { { dataSet } };
         }
 
         /// <summary>
@@ -233,8 +233,8 @@ namespace PelteTor.Modules
         private List<ReportData> GenReportDataAS3016Info(ChromDataPackage data, List<ChromDataPackage> others, List<ReportData> rdatas)
         {
             var ret = new List<ReportData>();
-            var ss = new List<AS3016SampleInfo>() { _info };
-            ret.Add(new ReportData() { Name = "DataSetAS3016Sample", Value = ss });
+            var rows = new List<AS3016SampleInfo>() { _info };
+            ret.Add(new ReportData() { Name = "DataSetAS3016Sample", Value = rows });
             return ret;
         }
 
